@@ -168,6 +168,14 @@ namespace Autodesk.AutoCAD.Ribbon
         /// Raised when the workspace has been loaded into the ribbon
         /// </summary>
         public event EventHandler WorkspaceLoaded;
+
+        /// <summary>
+        /// Host side: the workspace is loaded into the ribbon; raises WorkspaceLoaded
+        /// </summary>
+        public void LoadWorkspace()
+        {
+            WorkspaceLoaded?.Invoke(this, EventArgs.Empty);
+        }
     }
 
     /// <summary>
@@ -184,6 +192,16 @@ namespace Autodesk.AutoCAD.Ribbon
         /// Raised when the ribbon's palette set has been created
         /// </summary>
         public static event EventHandler RibbonPaletteSetCreated;
+
+        /// <summary>
+        /// Host side: creates the ribbon's palette set and raises RibbonPaletteSetCreated
+        /// </summary>
+        public static RibbonPaletteSet CreateRibbonPaletteSet()
+        {
+            RibbonPaletteSet = new RibbonPaletteSet();
+            RibbonPaletteSetCreated?.Invoke(null, EventArgs.Empty);
+            return RibbonPaletteSet;
+        }
     }
 }
 
