@@ -1,4 +1,3 @@
-using System;
 using Autodesk.AutoCAD.ApplicationServices;
 using Autodesk.Windows;
 using Xunit;
