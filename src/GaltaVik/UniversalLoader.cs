@@ -10,13 +10,11 @@ using System.Windows.Media;
 using System.Windows.Media.Imaging;
 
 // AutoCAD dependent usings
-using Autodesk.AutoCAD.DatabaseServices;
 using Autodesk.AutoCAD.Runtime;
 using Autodesk.Windows;
 using Autodesk.AutoCAD.Ribbon;
 using CadApplication = Autodesk.AutoCAD.ApplicationServices.Core.Application;
 using Autodesk.AutoCAD.ApplicationServices;
-using PasteOrder = Autodesk.AutoCAD.DatabaseServices.DrawOrderTableId;
 
 // project dependent usings
 using GaltaVik.Properties;

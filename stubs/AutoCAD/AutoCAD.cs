@@ -54,16 +54,6 @@ namespace Autodesk.AutoCAD.Runtime
     }
 }
 
-namespace Autodesk.AutoCAD.DatabaseServices
-{
-    /// <summary>
-    /// Draw order table id (only named by the plug-in)
-    /// </summary>
-    public struct DrawOrderTableId
-    {
-    }
-}
-
 namespace Autodesk.AutoCAD.ApplicationServices
 {
     /// <summary>
