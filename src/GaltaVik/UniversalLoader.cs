@@ -174,10 +174,10 @@ namespace GaltaVik
             return modulePath;
         }
 
-        private String GetString(Int32 InpuIndex)
+        private String GetString(Int32 index)
         {
             String result;
-            if (!m_StringMap.TryGetValue(InpuIndex, out result))
+            if (!m_StringMap.TryGetValue(index, out result))
                 result = "";
             return result;
         }
@@ -205,11 +205,11 @@ namespace GaltaVik
             }
             TotalBoundaryHelpFileName = GetString(0);
 
-            String x86 = "86";
-            if (IsOS64Bit()) x86 = "64";
+            String platform = "86";
+            if (IsOS64Bit()) platform = "64";
 
             m_RootPath = GetModulePath();
-            m_ArxModulePath = String.Format("{0:S}\\{1:S}{2:D}X{3:S}.arx", m_RootPath, m_AppBaseName, CadApplication.Version.Major, x86);
+            m_ArxModulePath = String.Format("{0:S}\\{1:S}{2:D}X{3:S}.arx", m_RootPath, m_AppBaseName, CadApplication.Version.Major, platform);
             HelpFilePath = String.Format("{0:S}\\{1:S}", m_RootPath, TotalBoundaryHelpFileName);
 
             if (File.Exists(m_ArxModulePath))
@@ -221,10 +221,10 @@ namespace GaltaVik
                 String Message = GetString(10).Replace("%s1", m_ArxModulePath);
                 MessageBox.Show(Message, GetString(5), MessageBoxButton.OK, MessageBoxImage.Exclamation);
             }
-            var doc = CadApplication.DocumentManager;
-            if (doc != null)
+            var documents = CadApplication.DocumentManager;
+            if (documents != null)
             {
-                doc.DocumentCreated += onDocumentCreated;
+                documents.DocumentCreated += onDocumentCreated;
             }
 
             try
@@ -293,9 +293,9 @@ namespace GaltaVik
             {
                 if (tab.Name != String.Empty)
                 {
-                    System.Collections.ObjectModel.Collection<string> a = tab.GetAlias();
-                    if (a != null)
-                        foreach (string al in a)
+                    System.Collections.ObjectModel.Collection<string> aliases = tab.GetAlias();
+                    if (aliases != null)
+                        foreach (string al in aliases)
                         {
                             if (al.ToUpper() == Alias.ToUpper())
                                 return tab;
